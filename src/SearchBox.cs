@@ -71,14 +71,16 @@ namespace SysInfoViewer
             if (QueryChanged != null) QueryChanged(this, EventArgs.Empty);
         }
 
-        /// <summary>清空并恢复占位符。</summary>
+        /// <summary>清空并恢复占位符，再触发查询。</summary>
         public void ClearQuery()
         {
-            // Emptying Text under the guard before SetPlaceholder makes the placeholder assignment
-            // a real change while no query event is raised; listeners are not told of the clear.
+            // Emptying Text under the guard raises no event of its own; the placeholder comes back
+            // only while the box has no focus, so what is typed next is a query. Listeners are told
+            // of the clear once, below.
             _placeholder = true;
             _box.Text = "";
-            SetPlaceholder(true);
+            SetPlaceholder(!_box.Focused);
+            if (QueryChanged != null) QueryChanged(this, EventArgs.Empty);
         }
 
         protected override void OnLayout(LayoutEventArgs levent)
