@@ -80,8 +80,13 @@ namespace SysInfoViewer
             body.Controls.AddRange(new Control[] { _items, _desc, _title });
 
             _list = new ListBox { Name = "sections", Dock = DockStyle.Left, Width = S(160), IntegralHeight = false };
-            // Choosing a section ends a search, which shows that section again.
-            _list.SelectedIndexChanged += delegate { if (_search.Query.Length > 0) _search.ClearQuery(); else ShowList(); };
+            // Choosing a section ends a search, which shows that section again; the first selection,
+            // made when loading ends, keeps a query typed while loading.
+            _list.SelectedIndexChanged += delegate
+            {
+                if (_list.Focused && _search.Query.Length > 0) _search.ClearQuery();
+                else ShowList();
+            };
 
             var cards = new TableLayoutPanel { Dock = DockStyle.Top, Height = S(124), ColumnCount = 3, Padding = new Padding(S(6)) };
             string[] titles = { "CPU", "内存", "磁盘" };
