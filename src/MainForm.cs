@@ -58,7 +58,6 @@ namespace SysInfoViewer
         private readonly ListView _items;
         private List<Section> _data = new List<Section>();
         private QuickStats _stats;
-        private bool _loaded;
 
         public MainForm()
         {
@@ -132,7 +131,6 @@ namespace SysInfoViewer
                         _cards[2].Text = ("磁盘 " + stats.DiskName).Trim();
                         foreach (Panel card in _cards) card.Invalidate();
                         foreach (Section s in data) _list.Items.Add(s.Title);
-                        _loaded = true;
                         _list.SelectedIndex = 0;
                     }));
                 }
@@ -194,7 +192,7 @@ namespace SysInfoViewer
         public void PumpUntilLoaded(int ms)
         {
             DateTime end = DateTime.Now.AddMilliseconds(ms);
-            while (!_loaded && DateTime.Now < end)
+            while (_stats == null && DateTime.Now < end)
             {
                 Application.DoEvents();
                 Thread.Sleep(20);
@@ -215,7 +213,7 @@ namespace SysInfoViewer
         public string UiReport(Bitmap bmp)
         {
             var sb = new StringBuilder();
-            sb.AppendLine("form " + Width + "x" + Height + "  loaded=" + _loaded);
+            sb.AppendLine("form " + Width + "x" + Height + "  loaded=" + (_stats != null));
             sb.AppendLine("bitmap " + bmp.Width + "x" + bmp.Height);
             Report(sb, this, 0);
             return sb.ToString();
