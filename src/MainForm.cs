@@ -48,7 +48,7 @@ namespace SysInfoViewer
     /// <summary>主窗口：快速统计卡片、分区列表与全局搜索。</summary>
     internal class MainForm : Form
     {
-        private readonly float _s;
+        private readonly float _scale;
         private readonly Font _big = new Font("Microsoft YaHei UI", 18f, FontStyle.Bold);
         private readonly SearchBox _search;
         private readonly Panel[] _cards = new Panel[3];
@@ -61,7 +61,7 @@ namespace SysInfoViewer
 
         public MainForm()
         {
-            using (Graphics g = CreateGraphics()) _s = g.DpiX / 96f;
+            using (Graphics g = CreateGraphics()) _scale = g.DpiX / 96f;
             Text = "系统信息";
             Font = new Font("Microsoft YaHei UI", 9f);
             BackColor = Theme.Back;
@@ -97,7 +97,7 @@ namespace SysInfoViewer
                 cards.Controls.Add(_cards[i], i, 0);
             }
 
-            _search = new SearchBox(_s) { Name = "search", Dock = DockStyle.Right, Width = S(320) };
+            _search = new SearchBox(_scale) { Name = "search", Dock = DockStyle.Right, Width = S(320) };
             _search.QueryChanged += delegate { ShowList(); };
             var top = new Panel { Dock = DockStyle.Top, Height = S(60), BackColor = Theme.Surface,
                 Padding = new Padding(S(16), S(12), S(16), S(12)) };
@@ -110,7 +110,7 @@ namespace SysInfoViewer
 
         private int S(int v)
         {
-            return (int)(v * _s);
+            return (int)(v * _scale);
         }
 
         protected override void OnLoad(EventArgs e)
@@ -151,14 +151,14 @@ namespace SysInfoViewer
             Graphics g = e.Graphics;
             g.SmoothingMode = SmoothingMode.AntiAlias;
             var rc = new RectangleF(0, 0, card.Width - 1, card.Height - 1);
-            Draw.FillRound(g, rc, 10 * _s, Theme.Surface);
-            Draw.StrokeRound(g, rc, 10 * _s, Theme.Border, 1);
+            Draw.FillRound(g, rc, 10 * _scale, Theme.Surface);
+            Draw.StrokeRound(g, rc, 10 * _scale, Theme.Border, 1);
             TextRenderer.DrawText(g, card.Text, Font, new Point(S(14), S(8)), Theme.Faint);
             TextRenderer.DrawText(g, pct + "%", _big, new Point(S(12), S(26)), Theme.Text);
             var bar = new RectangleF(S(14), S(68), card.Width - S(28), S(6));
-            Draw.FillRound(g, bar, 3 * _s, Theme.Border);
+            Draw.FillRound(g, bar, 3 * _scale, Theme.Border);
             bar.Width = bar.Width * Math.Min(pct, 100) / 100;
-            if (pct > 0) Draw.FillRound(g, bar, 3 * _s, Theme.Accent);
+            if (pct > 0) Draw.FillRound(g, bar, 3 * _scale, Theme.Accent);
             TextRenderer.DrawText(g, note, Font, new Point(S(14), S(80)), Theme.Faint);
         }
 

@@ -8,7 +8,7 @@ namespace SysInfoViewer
     /// <summary>搜索框：带放大镜图标的全局搜索输入，实时触发 QueryChanged。</summary>
     internal class SearchBox : Panel
     {
-        private readonly float _s;
+        private readonly float _scale;
         private readonly TextBox _box;
         private bool _placeholder;
         private readonly string _ph = "搜索全部信息…";
@@ -17,7 +17,7 @@ namespace SysInfoViewer
 
         public SearchBox(float scale)
         {
-            _s = scale;
+            _scale = scale;
             SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw |
                      ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
             BackColor = Theme.Surface;
@@ -88,11 +88,11 @@ namespace SysInfoViewer
             base.OnLayout(levent);
             // OnLayout can run from the base constructor before _box is assigned.
             if (_box == null) return;
-            int left = (int)(34 * _s);
+            int left = (int)(34 * _scale);
             int h = _box.PreferredHeight;
             // Width never drops below 20 pixels, so a narrow panel still leaves the TextBox
             // usable.
-            _box.SetBounds(left, (Height - h) / 2, Math.Max(20, Width - left - (int)(12 * _s)), h);
+            _box.SetBounds(left, (Height - h) / 2, Math.Max(20, Width - left - (int)(12 * _scale)), h);
         }
 
         protected override void OnPaint(PaintEventArgs e)
@@ -100,13 +100,13 @@ namespace SysInfoViewer
             Graphics g = e.Graphics;
             g.SmoothingMode = SmoothingMode.AntiAlias;
             var rc = new RectangleF(0, 0, Width - 1, Height - 1);
-            Draw.FillRound(g, rc, 9 * _s, Color.FromArgb(247, 249, 252));
-            Draw.StrokeRound(g, rc, 9 * _s, Theme.Border, 1);
+            Draw.FillRound(g, rc, 9 * _scale, Color.FromArgb(247, 249, 252));
+            Draw.StrokeRound(g, rc, 9 * _scale, Theme.Border, 1);
             // 放大镜
             using (var pen = new Pen(Theme.Faint, 1.5f))
             {
-                int cx = (int)(17 * _s), cy = Height / 2;
-                int r = (int)(5 * _s);
+                int cx = (int)(17 * _scale), cy = Height / 2;
+                int r = (int)(5 * _scale);
                 g.DrawEllipse(pen, cx - r, cy - r, r * 2, r * 2);
                 // Handle starts just inside the circle's lower right edge and runs 4 pixels
                 // diagonally outward.
