@@ -11,7 +11,7 @@ namespace SysInfoViewer
         private readonly float _scale;
         private readonly TextBox _box;
         private bool _placeholder;
-        private readonly string _ph = "搜索全部信息…";
+        private readonly string _placeholderText = "搜索全部信息…";
 
         public event EventHandler QueryChanged;
 
@@ -36,7 +36,7 @@ namespace SysInfoViewer
             };
             _box.GotFocus += delegate { if (_placeholder) SetPlaceholder(false); };
             _box.LostFocus += delegate { if (!_placeholder && _box.Text.Length == 0) SetPlaceholder(true); };
-            _box.KeyDown += delegate(object s2, KeyEventArgs e)
+            _box.KeyDown += delegate(object sender, KeyEventArgs e)
             {
                 // SuppressKeyPress keeps the Escape character from reaching the TextBox after the
                 // clear.
@@ -52,7 +52,7 @@ namespace SysInfoViewer
             // assignment; it is lowered only after Text is set, to the requested state.
             _placeholder = true;
             _box.ForeColor = on ? Theme.Faint : Theme.Text;
-            _box.Text = on ? _ph : "";
+            _box.Text = on ? _placeholderText : "";
             _placeholder = on;
         }
 
